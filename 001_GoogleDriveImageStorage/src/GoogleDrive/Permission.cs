@@ -1,0 +1,12 @@
+namespace GoogleDriveImageStorage.GoogleDrive
+{
+    public enum Role
+    {
+        Reader
+    }
+
+    public enum PermissionType
+    {
+        Anyone
+    }
+}
