@@ -1,0 +1,13 @@
+using Newtonsoft.Json;
+
+namespace ImgurImageStorage.Imgur
+{
+    public class AccountModel
+    {
+        [JsonProperty(PropertyName = "id")]
+        public string Id { get; set; }
+
+        [JsonProperty(PropertyName = "url")]
+        public string Url { get; set; }
+    }
+}
