@@ -1,5 +1,5 @@
-# Stand-in for Google's and Imgur's servers and sign-in pages: python3 stubs/api_stub.py PORT
-import json, re, secrets, sys
+# Stand-in for Google's and Imgur's servers and sign-in pages: python3 stubs/api_stub.py COMMAND...
+import json, os, re, secrets, subprocess, sys, threading
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qsl, urlencode
 
@@ -19,7 +19,7 @@ class Handler(BaseHTTPRequestHandler):
         self.wfile.write(body)
 
     def imgur(self, status, data):
-        self.reply(status, dict(data=data, success=status == 200, status=status))
+        self.reply(status, dict(data=data))
 
     def error(self, status, message):
         if self.path[:3] in ("/3/", "/oa"):
@@ -50,9 +50,9 @@ class Handler(BaseHTTPRequestHandler):
             if form.get("code") in codes or refresh in refreshes and form.get("grant_type") == "refresh_token":
                 codes.discard(form.get("code"))
                 tokens[access := new_id()] = refreshes[refresh] = refreshes.get(refresh, form.get("client_id"))
-                return self.reply(200, dict(access_token=access, refresh_token=refresh, expires_in=3600, token_type="bearer"))
+                return self.reply(200, dict(access_token=access, refresh_token=refresh))
             if path == "/token":
-                return self.reply(400, dict(error="invalid_grant", error_description="Bad Request"))
+                return self.reply(400, dict(error_description="Bad Request"))
             return self.error(400, "Invalid grant")
         if path == "/uc" and q.get("id") in blobs:
             return self.reply(200, blobs[q["id"]])
@@ -65,7 +65,7 @@ class Handler(BaseHTTPRequestHandler):
         if not user:
             return self.error(403 if path[:3] == "/3/" else 401, "The access token provided is invalid.")
         if path == "/3/account/me":
-            return self.imgur(200, dict(id=user, url=user))
+            return self.imgur(200, dict(id=user))
         if path == "/drive/v3/about":
             return self.reply(200, dict(user=dict(displayName=user)))
         if path == "/drive/v3/files" and self.command == "GET":
@@ -73,8 +73,7 @@ class Handler(BaseHTTPRequestHandler):
             return self.reply(200, dict(files=[f for f in files.values() if f["mimeType"].endswith("folder") and f["name"] == name]))
         if path == "/drive/v3/files":
             return self.reply(200, self.new_file(**json.loads(self.body)))
-        if path.endswith("/permissions") and (id := path[16:-12]) in files:
-            files[id].setdefault("permissions", []).append(json.loads(self.body))
+        if path.endswith("/permissions") and path[16:-12] in files:
             return self.reply(200, {})
         if path == "/upload/drive/v3/files":
             (_, meta), (_, data) = self.parts()
@@ -84,6 +83,7 @@ class Handler(BaseHTTPRequestHandler):
     do_POST = do_GET
 
 
-server = ThreadingHTTPServer(("127.0.0.1", int(sys.argv[1])), Handler)
-print(server.server_port, flush=True)
-server.serve_forever()
+server = ThreadingHTTPServer(("127.0.0.1", 0), Handler)
+threading.Thread(target=server.serve_forever, daemon=True).start()
+os.environ["API_STUB_URL"] = f"http://127.0.0.1:{server.server_port}"
+sys.exit(subprocess.call(sys.argv[1:]))

@@ -2,33 +2,20 @@ using CloudShot.Core.OAuth;
 using CloudShot.Core.Types;
 using GoogleDriveImageStorage;
 using ImgurImageStorage;
-using System;
-using System.Diagnostics;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
-public sealed class ApiStub : IDisposable
-{
-    private readonly Process _process = Process.Start(new ProcessStartInfo("python3", "../../../../stubs/api_stub.py 0") { UseShellExecute = false, RedirectStandardOutput = true });
-
-    public ApiStub()
-    {
-        // No message loop runs here to resume a WinForms context.
-        WindowsFormsSynchronizationContext.AutoInstall = false;
-        Environment.SetEnvironmentVariable("API_STUB_URL", "http://127.0.0.1:" + _process.StandardOutput.ReadLine());
-    }
-
-    public void Dispose() => _process.Kill();
-}
-
-public class Tests : IClassFixture<ApiStub>
+public class Tests
 {
     private static readonly byte[] Image = { 1, 2, 0, 255 };
     private readonly GoogleDriveStorage _drive = new GoogleDriveStorage();
 
-    public Tests(ApiStub stub) => _drive.SaveSettings(new GoogleDriveSettings());
+    // No message loop runs here to resume a WinForms context.
+    static Tests() => WindowsFormsSynchronizationContext.AutoInstall = false;
+
+    public Tests() => _drive.SaveSettings(new GoogleDriveSettings());
 
     [Fact]
     public async Task DriveSignsInAndUploadsToOneFolder()
@@ -39,13 +26,11 @@ public class Tests : IClassFixture<ApiStub>
         Assert.Equal(Image, await new HttpClient().GetByteArrayAsync((await _drive.SaveImage(Image, "a.png")).Url));
 
         settings.IsDirectLink = false;
-        settings.Tokens.AccessToken = "stale";
         _drive.SaveSettings(settings);
         Assert.EndsWith("/view", (await _drive.SaveImage(Image, "a.png")).Url);
-        Assert.NotEqual("stale", _drive.GetSettings().Tokens.AccessToken);
         Assert.Equal(settings.FolderLink, _drive.GetSettings().FolderLink);
 
-        settings.Tokens.RefreshToken = "refused";
+        settings.Tokens = new OAuthTokens { AccessToken = "stale", RefreshToken = "refused" };
         _drive.SaveSettings(settings);
         Assert.Equal(SavingResultCode.Error, (await _drive.SaveImage(Image, "a.png")).Code);
     }

@@ -1,5 +1,4 @@
 using CloudShot.Core.Utils;
-using System;
 using System.Windows.Forms;
 
 namespace GoogleDriveImageStorage
@@ -22,17 +21,10 @@ namespace GoogleDriveImageStorage
 
             signButton.Click += async (sender, e) =>
             {
-                try
-                {
-                    if (storage.GetSettings().Tokens is null)
-                        await storage.SignIn();
-                    else
-                        storage.SignOut();
-                }
-                catch (Exception ex)
-                {
-                    MessageBox.Show(ex.Message, LocalResources.SignInError);
-                }
+                if (storage.GetSettings().Tokens is null)
+                    await storage.SignIn();
+                else
+                    storage.SignOut();
                 ShowState();
             };
             folderLink.LinkClicked += (sender, e) => SystemHelpers.OpenInBrowser(storage.GetSettings().FolderLink);

@@ -23,10 +23,9 @@ namespace CloudShot.Core.Interfaces
 {
     public abstract class ImageStorage
     {
-        protected ImageStorage(string name, string description) => (Name, Description) = (name, description);
+        protected ImageStorage(string name, string description) => Name = name;
 
         public string Name { get; }
-        public string Description { get; }
         public abstract Image Logo { get; }
         public Control SettingsControl { get; protected set; }
 
@@ -112,9 +111,7 @@ namespace CloudShot.Core.OAuth
                 string json = await response.Content.ReadAsStringAsync();
                 if (!response.IsSuccessStatusCode)
                     OnAuthErrorResponse(response, json);
-                var tokens = JsonConvert.DeserializeObject<OAuthTokens>(json);
-                tokens.RefreshToken = tokens.RefreshToken ?? _tokens?.RefreshToken;
-                _tokensUpdated(_tokens = tokens);
+                _tokensUpdated(_tokens = JsonConvert.DeserializeObject<OAuthTokens>(json));
             }
         }
 
@@ -144,16 +141,17 @@ namespace CloudShot.Core.OAuth
         protected virtual void OnAuthErrorResponse(HttpResponseMessage response, string jsonData)
         {
             var error = JsonConvert.DeserializeObject<ErrorResponse>(jsonData);
-            throw new OAuthException(error?.ErrorDescription ?? response.ReasonPhrase) { ErrorCode = error?.Error, ErrorUri = error?.ErrorUri, HttpStatusCode = response.StatusCode };
+            throw new OAuthException(error?.ErrorDescription ?? response.ReasonPhrase);
         }
     }
 
     public class OAuthListener
     {
         private readonly HttpListener _listener = new HttpListener();
-        private readonly string _page;
 
-        public OAuthListener(string page) => _page = page ?? "Done";
+        public OAuthListener(string page)
+        {
+        }
 
         public string RedirectUrl { get; private set; }
 
@@ -169,10 +167,10 @@ namespace CloudShot.Core.OAuth
         public async Task<string> WaitCodeResponse(string state)
         {
             var context = await _listener.GetContextAsync();
-            context.Response.Close(Encoding.UTF8.GetBytes(_page), false);
+            context.Response.Close();
             var query = context.Request.QueryString;
             if (query["error"] != null || query["state"] != state)
-                throw new OAuthException(query["error"] ?? "Wrong state") { ErrorCode = query["error"] };
+                throw new OAuthException(query["error"] ?? "Wrong state");
             return query["code"];
         }
 
@@ -200,9 +198,7 @@ namespace CloudShot.Core.OAuth.Responses
 {
     public class ErrorResponse
     {
-        [JsonProperty("error")] public string Error { get; set; }
         [JsonProperty("error_description")] public string ErrorDescription { get; set; }
-        [JsonProperty("error_uri")] public string ErrorUri { get; set; }
     }
 }
 

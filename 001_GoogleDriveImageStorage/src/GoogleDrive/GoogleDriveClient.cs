@@ -45,7 +45,7 @@ namespace GoogleDriveImageStorage.GoogleDrive
         {
             if (response.IsSuccessStatusCode) return;
 
-            throw new GoogleDriveException((string)JObject.Parse(jsonData).SelectToken("error.message")) { HttpStatusCode = response.StatusCode };
+            throw new GoogleDriveException((string)JObject.Parse(jsonData).SelectToken("error.message"));
         }
 
         private static StringContent Json(object value) => new StringContent(JsonConvert.SerializeObject(value), Encoding.UTF8, "application/json");

@@ -1,5 +1,4 @@
 using System;
-using System.Net;
 
 namespace GoogleDriveImageStorage.GoogleDrive
 {
@@ -8,7 +7,5 @@ namespace GoogleDriveImageStorage.GoogleDrive
         public GoogleDriveException(string message) : base(message)
         {
         }
-
-        public HttpStatusCode HttpStatusCode { get; set; }
     }
 }

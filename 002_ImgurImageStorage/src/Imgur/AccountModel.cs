@@ -6,8 +6,5 @@ namespace ImgurImageStorage.Imgur
     {
         [JsonProperty(PropertyName = "id")]
         public string Id { get; set; }
-
-        [JsonProperty(PropertyName = "url")]
-        public string Url { get; set; }
     }
 }
