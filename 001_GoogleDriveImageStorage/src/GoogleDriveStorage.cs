@@ -89,8 +89,15 @@ namespace GoogleDriveImageStorage
             listener.Start();
             SystemHelpers.OpenInBrowser(client.GetAuthorizationUrl(listener.RedirectUrl, state));
 
-            string response = await listener.WaitCodeResponse(state);
-            listener.Stop();
+            string response;
+            try
+            {
+                response = await listener.WaitCodeResponse(state);
+            }
+            finally
+            {
+                listener.Stop();
+            }
             // Tokens are exchanged before the account and folder calls because those need them;
             // the client passes new tokens to SaveTokens.
             await client.GetAccessTokensAsync(response, listener.RedirectUrl);
