@@ -7,7 +7,6 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using ImgurImageStorage.Imgur;
 
 namespace ImgurImageStorage.Imgur
 {
@@ -50,17 +49,17 @@ namespace ImgurImageStorage.Imgur
             _anonymousAuthHeader = new AuthenticationHeaderValue("Client-ID", clientId);
         }
 
-        public static ImgurClient CreateAnonymousFlow(string clientId) => 
+        public static ImgurClient CreateAnonymousFlow(string clientId) =>
             new ImgurClient(clientId, null, AuthType.Anonymous, tokens => { }, null);
 
-        public static ImgurClient CreateCodeFlow(string clientId, string clientSecret, Action<OAuthTokens> tokensUpdatedCallback, OAuthTokens tokens) => 
+        public static ImgurClient CreateCodeFlow(string clientId, string clientSecret, Action<OAuthTokens> tokensUpdatedCallback, OAuthTokens tokens) =>
             new ImgurClient(clientId, clientSecret, AuthType.Code, tokensUpdatedCallback, tokens);
 
         /// <summary>
         /// Only the code flow accepts redirects, and the match is a plain prefix test on the
         /// absolute URI.
         /// </summary>
-        public bool CheckRedirectUrl(Uri redirectUrl) => 
+        public bool CheckRedirectUrl(Uri redirectUrl) =>
             _authType == AuthType.Code && redirectUrl.AbsoluteUri.StartsWith(RedirectUrlCodeFlow);
 
         protected override bool IsRefreshTokenNeeded(HttpResponseMessage response)
@@ -75,13 +74,12 @@ namespace ImgurImageStorage.Imgur
         public async Task<AccountModel> GetAccountInfoAsync()
         {
             ImgurResponse<AccountModel> response = await ExecuteApiRequestAsync<ImgurResponse<AccountModel>>(HttpMethod.Get, new Uri(AccountInfoEndpoint), null);
-            
+
             return response.Data;
         }
 
         public async Task<ImageModel> UploadImageAsync(byte[] image, string imageName)
         {
-            
             // The request is awaited inside all three blocks, so the stream stays open while it is
             // sent.
             using (MemoryStream imageMemoryStream = new MemoryStream(image))
@@ -90,10 +88,8 @@ namespace ImgurImageStorage.Imgur
                 {
                     using (MultipartFormDataContent content = new MultipartFormDataContent())
                     {
-                        
-                        
                         content.Add(streamContent, "image", imageName);
-                                                                  
+
                         var imageUploadEndpoint = new Uri(ImageEndpointUrl);
 
                         // Anonymous clients hold no tokens, so they use the plain request path
